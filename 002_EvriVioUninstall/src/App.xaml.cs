@@ -123,8 +123,7 @@ namespace EvriVio.Uninstall
         {
             //查找窗口是否打开
             IntPtr hwnd = IntPtr.Zero;
-            // hWnd is passed as the parent handle, not as the child to start after.
-            hwnd = FindWindowEx(hWnd, IntPtr.Zero, null, titleName);
+            hwnd = FindWindowEx(IntPtr.Zero, hWnd, null, titleName);
             if (hwnd == IntPtr.Zero)
                 return 0;
             else

@@ -1,0 +1,11 @@
+namespace EvriVio.Uninstall.Utils
+{
+    /// <summary>
+    /// 日志错误级别
+    /// </summary>
+    public enum ErrorLevel
+    {
+        Error,
+        Warn
+    }
+}
