@@ -168,7 +168,7 @@ namespace EvriVio.Setup
             {
                 ProgressGoToForward(20);
             }
-            FileExtract();
+            if (!FileExtract()) return;
             ProgressGoForward();
             ValnoNix.AddSecurityControllToFolder(_installPath);
             ProgressGoForward();
@@ -201,9 +201,9 @@ namespace EvriVio.Setup
         }
 
         /// <summary>
-        /// 解压缩文件
+        /// 解压缩文件，失败时报错退出并返回 false
         /// </summary>
-        private void FileExtract()
+        private bool FileExtract()
         {
             try
             {
@@ -273,11 +273,13 @@ namespace EvriVio.Setup
 
                     ValnoNix.UnZipFile(resourceInfo.Stream, _installPath);
                 }
+                return true;
             }
             catch (Exception e)
             {
                 LoggerHelper.WriteError(e.ToString(), "文件解压缩出错", "安装包程序", ErrorLevel.Error);
                 ErrorOff(0);
+                return false;
             }
         }
 
@@ -289,7 +291,9 @@ namespace EvriVio.Setup
                 {
                     var updateDir = Directory.CreateDirectory(Path.Combine(_installPath, "resources", "static", "update"));
 
+                    File.Delete(Path.Combine(_installPath, "EvriVio.Update.exe"));
                     File.Move(Path.Combine(updateDir.FullName, "EvriVio.Update.exe"), Path.Combine(_installPath, "EvriVio.Update.exe"));
+                    File.Delete(Path.Combine(_installPath, "Uninstall.exe"));
                     File.Move(Path.Combine(updateDir.FullName, "Uninstall.exe"), Path.Combine(_installPath, "Uninstall.exe"));
                 }
 
@@ -372,7 +376,7 @@ namespace EvriVio.Setup
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine(e.ToString());
+                    LoggerHelper.WriteError(e.ToString(), "开机启动或渠道配置错误", "安装包程序", ErrorLevel.Error);
                 }
             }
             else
