@@ -82,8 +82,8 @@ namespace EvriVio.Setup
             var loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name);
             if (loaded != null)
                 return loaded;
-            string ResourceName = "EvriVio.Setup." + name + ".dll";
-            using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(ResourceName))
+            string resourceName = "EvriVio.Setup." + name + ".dll";
+            using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
             {
                 if (stream == null)
                     return null;

@@ -131,7 +131,7 @@ namespace EvriVio.Setup
             {
                 var extend_info = JsonConvert.SerializeObject(new
                 {
-                    cpu = HardwareVersion.getCpu(),
+                    cpu = HardwareVersion.GetCpu(),
                     ram = HardwareVersion.GetTotalPhysicalMemory(),
                     diskSize = HardwareVersion.GetDiskSize(),
                     screen = GetScreenSize(),
@@ -170,7 +170,7 @@ namespace EvriVio.Setup
             }
             if (!FileExtract()) return;
             ProgressGoForward();
-            ValnoNix.AddSecurityControllToFolder(_installPath);
+            ValnoNix.AddSecurityControlToFolder(_installPath);
             ProgressGoForward();
             CreateShortCut();
             ProgressGoForward();
@@ -222,7 +222,7 @@ namespace EvriVio.Setup
 
                         var updateFilePath = Path.Combine(updateDir.FullName, "EvriVio.7z");
 
-                        for (int retyIime = 0; retyIime < 2; retyIime++)
+                        for (int retryTime = 0; retryTime < 2; retryTime++)
                         {
                             try
                             {
@@ -241,7 +241,7 @@ namespace EvriVio.Setup
                             }
                             catch (Exception ex)
                             {
-                                if (retyIime < 1)
+                                if (retryTime < 1)
                                 {
                                     try
                                     {
@@ -551,10 +551,10 @@ namespace EvriVio.Setup
             }
 
             TaskSchedulerHelper schedulerHelper = new TaskSchedulerHelper(_installPath);
-            var rrr = schedulerHelper.StartProcessAsStandardUser(exePath);
+            var started = schedulerHelper.StartProcessAsStandardUser(exePath);
 
-            LoggerHelper.i(_installPath, "InstallOverButton_Click result=" + rrr.ToString());
-            if (!rrr) StartEvriVio();
+            LoggerHelper.i(_installPath, "InstallOverButton_Click result=" + started.ToString());
+            if (!started) StartEvriVio();
 
             LoggerHelper.i(_installPath, "InstallOverButton_Click closing");
             WindowClose();
@@ -583,8 +583,8 @@ namespace EvriVio.Setup
             CallHttpInterface(1);
             var machineGuid = Register.GetWindowsMachineGuid();
             Console.WriteLine(machineGuid);
-            var m = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetExecutingAssembly().CodeBase)).ToList();
-            if (m.Count >= 2)
+            var runningProcesses = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetExecutingAssembly().CodeBase)).ToList();
+            if (runningProcesses.Count >= 2)
             {
                 SelfMessageBox.Show("已经有一个安装程序正在运行！");
                 CallHttpInterface(2);
@@ -687,7 +687,7 @@ namespace EvriVio.Setup
                 }
 
                 pathText.Text = _installPath;
-                WaterDropFalsh(waterdropEllipse);
+                WaterDropFlash(waterdropEllipse);
 
                 try
                 {
@@ -700,7 +700,7 @@ namespace EvriVio.Setup
                             System.Threading.SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(App.Current.Dispatcher));
                             System.Threading.SynchronizationContext.Current.Post(pl =>
                             {
-                                WaterDropFalsh(waterdropEllipse2);
+                                WaterDropFlash(waterdropEllipse2);
                             }, null);
                         };
                         ThreadPool.UnsafeQueueUserWorkItem(func, null);
@@ -730,7 +730,7 @@ namespace EvriVio.Setup
 
 
 
-        private void WaterDropFalsh(System.Windows.FrameworkElement element)
+        private void WaterDropFlash(System.Windows.FrameworkElement element)
         {
             try
             {
@@ -750,24 +750,24 @@ namespace EvriVio.Setup
                 scaleYAnimation1.From = 1;
                 scaleYAnimation1.To = 4;
                 scaleYAnimation1.Duration = scaleXAnimation1.Duration;
-                DoubleAnimation opcityAnimation1 = new DoubleAnimation();
-                opcityAnimation1.From = 0.5;
-                opcityAnimation1.To = 0;
-                opcityAnimation1.Duration = scaleXAnimation1.Duration;
+                DoubleAnimation opacityAnimation1 = new DoubleAnimation();
+                opacityAnimation1.From = 0.5;
+                opacityAnimation1.To = 0;
+                opacityAnimation1.Duration = scaleXAnimation1.Duration;
 
-                RegisterName("opcityflash", element);
+                RegisterName("opacityflash", element);
                 Storyboard storyboard = new Storyboard();
                 storyboard.RepeatBehavior = RepeatBehavior.Forever;
                 storyboard.AutoReverse = false;
                 storyboard.Children.Add(scaleXAnimation1);
                 storyboard.Children.Add(scaleYAnimation1);
 
-                storyboard.Children.Add(opcityAnimation1);
+                storyboard.Children.Add(opacityAnimation1);
 
                 Storyboard.SetTargetName(scaleXAnimation1, "scale");
                 Storyboard.SetTargetName(scaleYAnimation1, "scale");
-                Storyboard.SetTargetName(opcityAnimation1, "opcityflash");
-                Storyboard.SetTargetProperty(opcityAnimation1, new PropertyPath(OpacityProperty));
+                Storyboard.SetTargetName(opacityAnimation1, "opacityflash");
+                Storyboard.SetTargetProperty(opacityAnimation1, new PropertyPath(OpacityProperty));
 
                 Storyboard.SetTargetProperty(scaleXAnimation1, new PropertyPath(ScaleTransform.ScaleXProperty));
                 Storyboard.SetTargetProperty(scaleYAnimation1, new PropertyPath(ScaleTransform.ScaleYProperty));

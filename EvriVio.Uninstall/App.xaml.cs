@@ -57,8 +57,8 @@ namespace EvriVio.Uninstall
             // Embedded libraries are looked up as "EvriVio.Uninstall.<simple name>.dll". The
             // version and culture of the request are dropped. A missing resource returns null, and
             // the runtime then reports the load failure.
-            string ResourceName = "EvriVio.Uninstall." + new AssemblyName(args.Name).Name + ".dll";
-            using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(ResourceName))
+            string resourceName = "EvriVio.Uninstall." + new AssemblyName(args.Name).Name + ".dll";
+            using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
             {
                 if (stream == null)
                     return null;

@@ -9,7 +9,7 @@ namespace EvriVio.Setup.Utils
     /// </summary>
     public static class HardwareVersion
     {
-        public static string getCpu()
+        public static string GetCpu()
         {
             return QueryWmi("Win32_Processor", "Name");
         }

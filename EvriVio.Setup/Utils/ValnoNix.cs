@@ -46,7 +46,7 @@ namespace EvriVio.Setup.Utils
         /// <summary>
         /// 给 Users 组文件夹的完全控制权限，子文件夹和文件继承。失败时记录日志
         /// </summary>
-        public static void AddSecurityControllToFolder(string dir)
+        public static void AddSecurityControlToFolder(string dir)
         {
             try
             {
