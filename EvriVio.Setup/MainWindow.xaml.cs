@@ -136,7 +136,7 @@ namespace EvriVio.Setup
                     diskSize = HardwareVersion.GetDiskSize(),
                     screen = GetScreenSize(),
                     dotNet = Register.Get45PlusFromRegistry(),
-                    system = Environment.Is64BitOperatingSystem == true ? "0" : "1",
+                    system = Environment.Is64BitOperatingSystem ? "0" : "1",
                     uuid = HardwareVersion.GetUUID(),
                     guid = Register.GetWindowsMachineGuid()
                 });
@@ -427,7 +427,7 @@ namespace EvriVio.Setup
             StepCheck(2);
             _installPath = pathText.Text;
             _isInstalling = true;
-            _needBootup = bootupCheck.IsChecked == true ? true : false;
+            _needBootup = bootupCheck.IsChecked == true;
             if (_needBootup) CallHttpInterface(4);
             var token = tokenSource.Token;
             Action fun = () =>
@@ -812,7 +812,7 @@ namespace EvriVio.Setup
 
             try
             {
-                DirectoryInfo test = new DirectoryInfo(text);
+                new DirectoryInfo(text);
             }
             catch
             {
@@ -903,7 +903,7 @@ namespace EvriVio.Setup
                     SynchronizationContext.Current.Post(pl =>
                     {
                         progressBar.Value = value;
-                    }, null); ;
+                    }, null);
                 };
                 ThreadPool.UnsafeQueueUserWorkItem(fun, null);
             }
@@ -927,7 +927,7 @@ namespace EvriVio.Setup
                     SynchronizationContext.Current.Post(pl =>
                     {
                         progressBar.Value += value;
-                    }, null); ;
+                    }, null);
                 };
                 ThreadPool.UnsafeQueueUserWorkItem(fun, null);
             }
@@ -1017,13 +1017,13 @@ namespace EvriVio.Setup
                 {
                     System.Diagnostics.Process.Start(url);
                 }
-                catch (Exception ex)
+                catch
                 {
                     try
                     {
                         Register.OpenBrowserByRegistry(url);
                     }
-                    catch (Exception ex2)
+                    catch
                     {
                         try
                         {

@@ -122,8 +122,7 @@ namespace EvriVio.Uninstall
         static int FindWindow(string titleName, Process instance, ref IntPtr hWnd)
         {
             //查找窗口是否打开
-            IntPtr hwnd = IntPtr.Zero;
-            hwnd = FindWindowEx(IntPtr.Zero, hWnd, null, titleName);
+            IntPtr hwnd = FindWindowEx(IntPtr.Zero, hWnd, null, titleName);
             if (hwnd == IntPtr.Zero)
                 return 0;
             else
@@ -149,8 +148,7 @@ namespace EvriVio.Uninstall
         /// <returns></returns>
         private List<Process> GetZiJiaAllProcess()
         {
-            List<Process> processesRunning = new List<Process>();
-            processesRunning = Process.GetProcessesByName("EvriVio.Update").ToList();
+            List<Process> processesRunning = Process.GetProcessesByName("EvriVio.Update").ToList();
             List<Process> processesOld = Process.GetProcessesByName("EvriVio.Client").ToList();
             List<Process> processesOld2 = Process.GetProcessesByName("字加").ToList();
             processesOld.ForEach(o =>
